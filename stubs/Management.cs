@@ -137,6 +137,13 @@ namespace System.Management
             if (!string.Equals(m.Groups["class"].Value, "Win32_Service", StringComparison.OrdinalIgnoreCase))
                 throw new ManagementException("Invalid class ");
 
+            // LIKE's % matches any run of characters; WQL compares without case.
+            CaptureCollection theProperties = m.Groups["prop"].Captures;
+            List<Regex> listPatterns = new List<Regex>();
+            foreach (Capture thePattern in m.Groups["pattern"].Captures)
+                listPatterns.Add(new Regex("^" + Regex.Escape(thePattern.Value).Replace("%", ".*") + "$",
+                    RegexOptions.IgnoreCase | RegexOptions.Singleline));
+
             List<ManagementObject> listObjects = new List<ManagementObject>();
             string strFile = Environment.GetEnvironmentVariable("WMI_SERVICES");
             if (string.IsNullOrEmpty(strFile))
@@ -154,13 +161,11 @@ namespace System.Management
                     dictProperties[aNames[i]] = i < aValues.Length && aValues[i] != "" ? aValues[i] : null;
 
                 ManagementObject theObject = new ManagementObject(dictProperties);
-                bool bMatch = m.Groups["prop"].Captures.Count == 0;
-                for (int i = 0; i < m.Groups["prop"].Captures.Count && !bMatch; i++)
+                bool bMatch = theProperties.Count == 0;
+                for (int i = 0; i < theProperties.Count && !bMatch; i++)
                 {
-                    // LIKE's % matches any run of characters; WQL compares without case.
-                    string strPattern = "^" + Regex.Escape(m.Groups["pattern"].Captures[i].Value).Replace("%", ".*") + "$";
-                    string strValue = (string)theObject[m.Groups["prop"].Captures[i].Value];
-                    bMatch = strValue != null && Regex.IsMatch(strValue, strPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    string strValue = (string)theObject[theProperties[i].Value];
+                    bMatch = strValue != null && listPatterns[i].IsMatch(strValue);
                 }
                 if (bMatch)
                     listObjects.Add(theObject);
