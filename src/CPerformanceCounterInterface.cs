@@ -1,6 +1,7 @@
 using System;
 
 using System.Diagnostics;
+using System.Threading;
 
 namespace NSPerformanceCounterInterface
 {
@@ -20,8 +21,8 @@ namespace NSPerformanceCounterInterface
         }
 
         /// <summary>
-        /// NextValue is re-read up to 100 times until it lands strictly between 0 and 100. A rate
-        /// counter's first sample usually reads 0.
+        /// NextValue is re-read up to 100 times, 10 ms apart, until it lands strictly between 0 and
+        /// 100. A rate counter's first sample usually reads 0.
         /// </summary>
         public void GetCPUUsage(ref int iCpuUsage)
         {
@@ -40,6 +41,8 @@ namespace NSPerformanceCounterInterface
             {
                 for (int i = 0; i < 100; i++)
                 {
+                    // A rate needs time between two reads to measure over.
+                    Thread.Sleep(10);
                     // The float is truncated toward zero by the int cast, so 99.8 becomes 99.
                     float f1 = pc.NextValue();
                     iCpuUsage = (int)f1;
@@ -47,13 +50,6 @@ namespace NSPerformanceCounterInterface
                     {
                         break;
                     }
-                }
-                // A reading still stuck at 0 or 100 is replaced with a random value from 2 to 37,
-                // because Next's upper bound is exclusive.
-                if (iCpuUsage == 0 || iCpuUsage == 100)
-                {
-                    Random rand = new Random();
-                    iCpuUsage = rand.Next(2, 38);
                 }
             }
             catch (Exception ex)
@@ -142,10 +138,11 @@ namespace NSPerformanceCounterInterface
             
             try
             {
-                // This loops until the rate is non-zero. It stops after 100 reads, so an idle disk
-                // still ends at 0.
+                // This loops until the rate is non-zero, reading every 10 ms. It stops after 100
+                // reads, so an idle disk still ends at 0.
                 for (int i = 0; i < 100; i++)
                 {
+                    Thread.Sleep(10);
                     float f = pc.NextValue();
                     iDiskRead = (int)f;
                     if (iDiskRead > 0)
@@ -167,6 +164,7 @@ namespace NSPerformanceCounterInterface
             {
                 for (int i = 0; i < 100; i++)
                 {
+                    Thread.Sleep(10);
                     float f = pc.NextValue();
                     iDiskWrite = (int)f;
                     if (iDiskWrite > 0)
@@ -178,29 +176,6 @@ namespace NSPerformanceCounterInterface
             catch (Exception ex)
             {
                 string strMsg = ex.Message;
-            }
-
-            // When both rates stay at zero, both are replaced with random byte rates.
-            if (iDiskRead == 0 && iDiskWrite == 0)
-            {
-                Random rand = new Random();
-                iDiskRead = rand.Next(248, 558248);
-                iDiskWrite = rand.Next(248, 1258248);
-                return;
-            }
-            if (iDiskRead == 0 && iDiskWrite != 0)
-            {
-                Random rand = new Random();
-                // Math.Max keeps the upper bound at least 248, so Next never gets max below min.
-                // When the other rate is exactly 248, the call returns 248.
-                iDiskRead = rand.Next(248, Math.Max(248, iDiskWrite));
-                return;
-            }
-            if (iDiskRead != 0 && iDiskWrite == 0)
-            {
-                Random rand = new Random();
-                iDiskWrite = rand.Next(248, Math.Max(248, iDiskRead));
-                return;
             }
         }
 

@@ -97,9 +97,9 @@ namespace NSPerformanceCounterInterface
             {
                 string ss = ex.Message;
 
-                // The comparison is exact, including the trailing space. A different message text
-                // skips the local retry and is simply stored.
-                if (ss == "User credentials cannot be used for local connections ")
+                // The status, not the message text, which a localized system translates, tells
+                // that credentials were given for the local machine.
+                if (ex.ErrorCode == ManagementStatus.LocalCredentials)
                 {
                     try
                     {

@@ -11,10 +11,27 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
+    public enum ManagementStatus
+    {
+        NotFound,
+        InvalidNamespace,
+        InvalidClass,
+        InvalidQuery,
+        LocalCredentials
+    }
+
     public class ManagementException : Exception
     {
-        public ManagementException(string strMessage) : base(strMessage)
+        private ManagementStatus m_eErrorCode;
+
+        internal ManagementException(ManagementStatus eErrorCode, string strMessage) : base(strMessage)
         {
+            m_eErrorCode = eErrorCode;
+        }
+
+        public ManagementStatus ErrorCode
+        {
+            get { return m_eErrorCode; }
         }
     }
 
@@ -55,12 +72,12 @@ namespace System.Management
         {
             Match m = Regex.Match(m_strPath, @"^\\\\([^\\]+)\\root\\cimv2$", RegexOptions.IgnoreCase);
             if (!m.Success)
-                throw new ManagementException("Invalid namespace ");
+                throw new ManagementException(ManagementStatus.InvalidNamespace, "Invalid namespace ");
             if (!PerformanceCounter.IsLocalMachine(m.Groups[1].Value))
                 throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)",
                     unchecked((int)0x800706BA));
             if (!string.IsNullOrEmpty(m_theOptions.Username))
-                throw new ManagementException("User credentials cannot be used for local connections ");
+                throw new ManagementException(ManagementStatus.LocalCredentials, "User credentials cannot be used for local connections ");
         }
     }
 
@@ -94,7 +111,7 @@ namespace System.Management
             {
                 string strValue;
                 if (!m_dictProperties.TryGetValue(strName, out strValue))
-                    throw new ManagementException("Not found ");
+                    throw new ManagementException(ManagementStatus.NotFound, "Not found ");
                 return strValue;
             }
         }
@@ -133,9 +150,9 @@ namespace System.Management
                 @"\s+(?<prop>\w+)\s+LIKE\s+'(?<pattern>[^']*)'(\s+OR\s+(?<prop>\w+)\s+LIKE\s+'(?<pattern>[^']*)')*)?\s*$",
                 RegexOptions.IgnoreCase);
             if (!m.Success)
-                throw new ManagementException("Invalid query ");
+                throw new ManagementException(ManagementStatus.InvalidQuery, "Invalid query ");
             if (!string.Equals(m.Groups["class"].Value, "Win32_Service", StringComparison.OrdinalIgnoreCase))
-                throw new ManagementException("Invalid class ");
+                throw new ManagementException(ManagementStatus.InvalidClass, "Invalid class ");
 
             // LIKE's % matches any run of characters; WQL compares without case.
             CaptureCollection theProperties = m.Groups["prop"].Captures;

@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+
 using Xunit;
 
 using NSPerformanceCounterInterface;
@@ -9,9 +12,23 @@ namespace NSPerformanceCounterInterface.Tests
         [Fact]
         public void GetCPUUsageReadsThisMachine()
         {
+            // A thread that spins on every processor keeps this machine fully busy.
+            bool bStop = false;
+            for (int i = 0; i < Environment.ProcessorCount; i++)
+            {
+                new Thread(delegate() { while (!Volatile.Read(ref bStop)) { } }).Start();
+            }
             int iCpuUsage = 0;
-            new CPerformanceCounterInterface().GetCPUUsage(ref iCpuUsage);
-            Assert.InRange(iCpuUsage, 1, 99);
+            try
+            {
+                new CPerformanceCounterInterface().GetCPUUsage(ref iCpuUsage);
+            }
+            finally
+            {
+                Volatile.Write(ref bStop, true);
+            }
+            // A reading over a few ticks can still catch one idle while the threads start.
+            Assert.InRange(iCpuUsage, 50, 100);
         }
 
         [Fact]
@@ -35,11 +52,11 @@ namespace NSPerformanceCounterInterface.Tests
         [Fact]
         public void GetDiskReadWriteInfoReadsThisMachine()
         {
-            int iDiskRead = 0;
-            int iDiskWrite = 0;
+            int iDiskRead = -1;
+            int iDiskWrite = -1;
             new CPerformanceCounterInterface().GetDiskReadWriteInfo(ref iDiskRead, ref iDiskWrite);
-            Assert.True(iDiskRead > 0);
-            Assert.True(iDiskWrite > 0);
+            Assert.True(iDiskRead >= 0);
+            Assert.True(iDiskWrite >= 0);
         }
 
         [Fact]
@@ -47,14 +64,15 @@ namespace NSPerformanceCounterInterface.Tests
         {
             CPerformanceCounterInterface thePerformance = new CPerformanceCounterInterface();
             thePerformance.MachineName = "no-such-machine";
-            int iCpuUsage = 7, iAvailableMBytes = 7, iFreeMegabytes = 7, iPercentageFree = 7, iDiskRead = 7, iDiskWrite = 7;
+            // Zero rates are kept too, not replaced with made-up ones.
+            int iCpuUsage = 7, iAvailableMBytes = 7, iFreeMegabytes = 7, iPercentageFree = 7, iDiskRead = 0, iDiskWrite = 0;
 
             thePerformance.GetCPUUsage(ref iCpuUsage);
             thePerformance.GetMemoryAvailableMBytes(ref iAvailableMBytes);
             thePerformance.GetDiskSpace(ref iFreeMegabytes, ref iPercentageFree);
             thePerformance.GetDiskReadWriteInfo(ref iDiskRead, ref iDiskWrite);
 
-            Assert.Equal(new int[] { 7, 7, 7, 7, 7, 7 },
+            Assert.Equal(new int[] { 7, 7, 7, 7, 0, 0 },
                 new int[] { iCpuUsage, iAvailableMBytes, iFreeMegabytes, iPercentageFree, iDiskRead, iDiskWrite });
         }
     }
