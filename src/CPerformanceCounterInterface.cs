@@ -44,8 +44,7 @@ namespace NSPerformanceCounterInterface
                     // A rate needs time between two reads to measure over.
                     Thread.Sleep(10);
                     // The float is truncated toward zero by the int cast, so 99.8 becomes 99.
-                    float f1 = pc.NextValue();
-                    iCpuUsage = (int)f1;
+                    iCpuUsage = (int)pc.NextValue();
                     if (iCpuUsage > 0 && iCpuUsage < 100)
                     {
                         break;
@@ -73,8 +72,7 @@ namespace NSPerformanceCounterInterface
             pc.InstanceName = "";
             try
             {
-                float f1 = pc.NextValue();
-                iAvailableMBytes = (int)f1;
+                iAvailableMBytes = (int)pc.NextValue();
             }
             catch (Exception ex)
             {
@@ -99,8 +97,7 @@ namespace NSPerformanceCounterInterface
             pc.InstanceName = "_total";
             try
             {
-                float f = pc.NextValue();
-                iFreeMegabytes = (int)f;
+                iFreeMegabytes = (int)pc.NextValue();
             }
             catch (Exception ex)
             {
@@ -112,8 +109,7 @@ namespace NSPerformanceCounterInterface
             pc.InstanceName = "_total";
             try
             {
-                float f = pc.NextValue();
-                iPercentageFree = (int)f;
+                iPercentageFree = (int)pc.NextValue();
             }
             catch (Exception ex)
             {
@@ -143,8 +139,7 @@ namespace NSPerformanceCounterInterface
                 for (int i = 0; i < 100; i++)
                 {
                     Thread.Sleep(10);
-                    float f = pc.NextValue();
-                    iDiskRead = (int)f;
+                    iDiskRead = (int)pc.NextValue();
                     if (iDiskRead > 0)
                     {
                         break;
@@ -165,8 +160,7 @@ namespace NSPerformanceCounterInterface
                 for (int i = 0; i < 100; i++)
                 {
                     Thread.Sleep(10);
-                    float f = pc.NextValue();
-                    iDiskWrite = (int)f;
+                    iDiskWrite = (int)pc.NextValue();
                     if (iDiskWrite > 0)
                     {
                         break;
