@@ -95,7 +95,7 @@ namespace NSPerformanceCounterInterface
             }
             catch (ManagementException ex)
             {
-                string ss = ex.Message;
+                string strMsg = ex.Message;
 
                 // The status, not the message text, which a localized system translates, tells
                 // that credentials were given for the local machine.
@@ -142,31 +142,29 @@ namespace NSPerformanceCounterInterface
                     }
                     catch (ManagementException ex1)
                     {
-                        ss = ex1.Message;
+                        strMsg = ex1.Message;
 
                     }
                     catch (UnauthorizedAccessException ex1)
                     {
-                        ss = ex1.Message;
+                        strMsg = ex1.Message;
                     }
                     catch (Exception ex1)
                     {
-                        ss = ex1.Message;
+                        strMsg = ex1.Message;
                     }
                 }
                 // After a successful local retry, the message from the first exception is still
                 // stored.
-                ServiceErrorMsg = ss;
+                ServiceErrorMsg = strMsg;
             }
             catch (UnauthorizedAccessException ex)
             {
-                string ss = ex.Message;
-                ServiceErrorMsg = ss;                
+                ServiceErrorMsg = ex.Message;
             }
             catch (Exception ex)
             {
-                string ss = ex.Message;
-                ServiceErrorMsg = ss;
+                ServiceErrorMsg = ex.Message;
             }
         }
 
@@ -182,12 +180,12 @@ namespace NSPerformanceCounterInterface
             {
                 // An empty user or password becomes an empty argument, which leaves a double space
                 // in the command line.
-                string str1 = "USE " + QuoteArgument("\\\\" + strComputerName + "\\admin$") + " " +
+                string strArguments = "USE " + QuoteArgument("\\\\" + strComputerName + "\\admin$") + " " +
                         "/user:" + QuoteArgument(strUserName) + " " + QuoteArgument(strPassword);
 
                 ProcessStartInfo ProcessInfo = new ProcessStartInfo();
                 ProcessInfo.FileName = "net.exe";
-                ProcessInfo.Arguments = str1;
+                ProcessInfo.Arguments = strArguments;
                 ProcessInfo.CreateNoWindow = true;
                 ProcessInfo.UseShellExecute = false;
                 ProcessInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -196,7 +194,7 @@ namespace NSPerformanceCounterInterface
             }
             catch (Exception ex)
             {
-                string ss = ex.Message;
+                string strMsg = ex.Message;
             }
         }
 
