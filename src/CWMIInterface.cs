@@ -60,28 +60,28 @@ namespace NSPerformanceCounterInterface
 
                 ObjectQuery theQuery = new ObjectQuery("SELECT * FROM Win32_Service WHERE Name LIKE '%SQL%' OR DisplayName LIKE '%SQL Server%'");
                 ManagementObjectSearcher theSearcher = new ManagementObjectSearcher(theScope, theQuery);
-                foreach (ManagementObject job in theSearcher.Get())
+                foreach (ManagementObject theService in theSearcher.Get())
                 {
                     // Name, StartMode and State are dereferenced without a null check. A null
                     // value throws here and ends the enumeration, but rows added before it stay in
                     // the list.
-                    string strName = job["Name"].ToString();
+                    string strName = theService["Name"].ToString();
                     string strCaption = "";
-                    object obj = job["DisplayName"];
+                    object obj = theService["DisplayName"];
                     if (obj != null)
                     {
                         strCaption = obj.ToString();
                     }
 
                     string strDescription = "";
-                    obj = job["Description"];
+                    obj = theService["Description"];
                     if (obj != null)
                     {
                         strDescription = obj.ToString();
                     }
 
-                    string strStartMode = job["StartMode"].ToString();
-                    string strState = job["State"].ToString();
+                    string strStartMode = theService["StartMode"].ToString();
+                    string strState = theService["State"].ToString();
 
                     CServiceInfo theServiceInfo = new CServiceInfo();
                     theServiceInfo.ServiceName = strName;
@@ -110,25 +110,25 @@ namespace NSPerformanceCounterInterface
 
                         ObjectQuery theQuery = new ObjectQuery("SELECT * FROM Win32_Service WHERE Name LIKE '%SQL%' OR DisplayName LIKE '%SQL Server%'");
                         ManagementObjectSearcher theSearcher = new ManagementObjectSearcher(theScope, theQuery);
-                        foreach (ManagementObject job in theSearcher.Get())
+                        foreach (ManagementObject theService in theSearcher.Get())
                         {
-                            string strName = job["Name"].ToString();
+                            string strName = theService["Name"].ToString();
                             string strCaption = "";
-                            object obj = job["DisplayName"];
+                            object obj = theService["DisplayName"];
                             if (obj != null)
                             {
                                 strCaption = obj.ToString();
                             }
 
                             string strDescription = "";
-                            obj = job["Description"];
+                            obj = theService["Description"];
                             if (obj != null)
                             {
                                 strDescription = obj.ToString();
                             }
 
-                            string strStartMode = job["StartMode"].ToString();
-                            string strState = job["State"].ToString();
+                            string strStartMode = theService["StartMode"].ToString();
+                            string strState = theService["State"].ToString();
 
                             CServiceInfo theServiceInfo = new CServiceInfo();
                             theServiceInfo.ServiceName = strName;
